@@ -744,7 +744,7 @@ namespace UnityEngine
             for (Type type = from.GetType(); type != typeof(Object); type = type.BaseType)
             foreach (var field in type.GetFields(all))
             {
-                if (field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField)) ||
+                if (field.IsDefined(typeof(NonSerializedAttribute)) || !(field.IsPublic || field.IsDefined(typeof(SerializeField)) ||
                                                type.Assembly == typeof(Engine).Assembly)) continue;
                 object value = field.GetValue(from);
                 field.SetValue(to, value != null && copies.TryGetValue(value, out var copy) ? copy : value);
