@@ -24,12 +24,10 @@ namespace UnityEngine.InputSystem
         {
             var asset = new InputActionAsset();
             using var document = JsonDocument.Parse(json);
-            asset.name = document.RootElement.GetProperty("name").GetString();
             foreach (var map in document.RootElement.GetProperty("maps").EnumerateArray())
             foreach (var action in map.GetProperty("actions").EnumerateArray())
             {
-                string name = action.GetProperty("name").GetString();
-                asset._actions[name] = new InputAction(name);
+                asset._actions[action.GetProperty("name").GetString()] = new InputAction();
             }
             return asset;
         }
@@ -46,12 +44,6 @@ namespace UnityEngine.InputSystem
 
     public class InputAction
     {
-        public InputAction(string name)
-        {
-            this.name = name;
-        }
-
-        public string name { get; }
         public bool enabled { get; private set; }
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
