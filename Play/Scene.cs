@@ -163,8 +163,7 @@ namespace Play
         }
 
         /// <summary>
-        /// The newest live object of a body's name, and its collider; charger1 is the older of the
-        /// newest two chargers.
+        /// The newest live object of a body's name; charger1 is the older of the newest two chargers.
         /// </summary>
         public static GameObject Find(string body)
         {
@@ -223,7 +222,7 @@ namespace Play
             return Status();
         }
 
-        public void Wait(float seconds)
+        private void Wait(float seconds)
         {
             for (int i = (int)MathF.Round(seconds / StepSeconds); i > 0 && !Quit; i--) Engine.Step(StepSeconds);
         }
@@ -254,8 +253,8 @@ namespace Play
             if (boss != null)
                 parts.Add($"boss {boss.transform.position} core " +
                           (Find("core").GetComponent<Collider>().enabled ? "open" : "closed"));
-            var chargers = Engine.Live.Where(g => g.name == "Charger(Clone)").TakeLast(2).Select(g => g.transform.position);
-            if (chargers.Any()) parts.Add("chargers " + string.Join(" ", chargers));
+            var chargers = new[] { Find("charger1"), Find("charger2") }.Where(g => g != null);
+            if (chargers.Any()) parts.Add("chargers " + string.Join(" ", chargers.Select(g => g.transform.position)));
             foreach (var (projectile, plural) in new[] { ("bubble", "bubbles"), ("torch", "torches") })
                 parts.Add($"{plural} {Engine.Live.Count(g => g.name == Bodies[projectile])}" +
                           (Find(projectile) is GameObject newest ? $" newest at {newest.transform.position}" : ""));
