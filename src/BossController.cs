@@ -91,11 +91,11 @@ namespace Gameplay
 
         /// <summary>
         /// Only Bubble-tagged colliders count, and the core trigger is enabled only while the ray
-        /// is firing.
+        /// is firing; the boss dies once.
         /// </summary>
         private void Die(Collider obj)
         {
-            if (!obj.CompareTag("Bubble"))
+            if (_bossState == BossState.Death || !obj.CompareTag("Bubble"))
                 return;
 
             _bossView.Die(_playerController.CameraShake);
@@ -103,8 +103,13 @@ namespace Gameplay
             OnBossDeath?.Invoke();
         }
 
+        /// <summary>
+        /// A torch still in flight when the boss dies no longer kills the player.
+        /// </summary>
         private void KillPlayer()
         {
+            if (_bossState == BossState.Death)
+                return;
             _playerController.Die();
         }
 

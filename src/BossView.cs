@@ -127,8 +127,12 @@ namespace Gameplay
             }
         }
 
+        /// <summary>
+        /// Stops a running ray, so that no torch spawns and the body stays closed after death.
+        /// </summary>
         public void Die(CinemachineCameraShake playerControllerCameraShake)
         {
+            StopAllCoroutines();
             _isMoving = true;
             Animator.SetTrigger("Die");
             _psDeath.SetActive(true);

@@ -323,7 +323,9 @@ namespace Gameplay
         private void UpdatePlayerMovementVelocityValueByKeyboardAndMouse()
         {
             // Mouse aiming casts onto the y=0 plane; a ray parallel to it misses, and the frame
-            // then does no movement or rotation.
+            // then does no movement or rotation. Movement has its own Move call, so
+            // _movementVelocity carries only this step's gravity.
+            _movementVelocity = Vector3.zero;
             Plane plane = new Plane(Vector3.up, Vector3.zero);
 
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
@@ -387,10 +389,11 @@ namespace Gameplay
 
         /// <summary>
         /// Hides the sphere, shows the death effect, stops movement and enables the restart input
-        /// before listeners run.
+        /// before listeners run; a dead player dies only once.
         /// </summary>
         public void Die()
         {
+            if (_isPlayerDead) return;
             _view.SphereGo.gameObject.SetActive(false);
             _view.DeathPS.SetActive(true);
             _canMove = false;

@@ -413,6 +413,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public void StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     /// <summary>
@@ -686,6 +687,15 @@ namespace UnityEngine
             var routine = new Routine { Owner = owner, Body = body };
             _routines.Add(routine);
             Advance(routine);
+        }
+
+        internal static void StopCoroutines(MonoBehaviour owner)
+        {
+            foreach (var routine in _routines.Where(r => r.Owner == owner).ToArray())
+            {
+                routine.Owner = null;
+                _routines.Remove(routine);
+            }
         }
 
         /// <summary>

@@ -198,6 +198,8 @@ namespace Tests
             WaitUntilTheRay();
             Run("wait 1", "touch torch player");
             Assert.False(Player.SphereGo.gameObject.activeSelf);
+            Run("wait 2.5", "touch boss player");
+            Assert.False(Playing("PlayerDeath"));
         }
 
         [Fact]
@@ -205,7 +207,7 @@ namespace Tests
         {
             Run("click keyboard");
             WaitUntilTheRay();
-            Run("touch core player");
+            Run("wait 1", "touch core player");
             Assert.False(Engine.Live.Last(g => g.name == "BossDeathPS").activeSelf);
             Run("aim", "release", "touch core bubble");
             Assert.True(Engine.Live.Last(g => g.name == "BossDeathPS").activeSelf);
@@ -213,9 +215,16 @@ namespace Tests
             Assert.True(Playing("BossDeath"));
             Assert.False(Playing("FightMusic"));
 
-            Run("wait 0.9", "click replay");
+            // The dead boss stays dead, and neither its torch nor, after the ray's time, its body
+            // kills the player.
+            Run("wait 0.5", "aim", "release", "touch core bubble", "touch torch player");
+            Assert.True(Noise < 2);
+            Run("wait 0.4", "click replay");
             Assert.False(_scene.Level.CompleteScreen.gameObject.activeSelf);
             Run("wait 0.1");
+            Assert.Equal("win", _scene.Level.CompleteScreen.sprite.name);
+            Run("wait 2", "touch boss player", "wait 1.1");
+            Assert.True(Player.SphereGo.gameObject.activeSelf);
             Assert.Equal("win", _scene.Level.CompleteScreen.sprite.name);
             Run("click replay");
             Assert.False(_scene.Level.CompleteScreen.gameObject.activeSelf);
