@@ -25,7 +25,7 @@ namespace Gameplay
         /// <summary>
         /// Seconds spent in EnterLevel before the first roll cycle begins.
         /// </summary>
-        private float awakeTIMER = 2;
+        private float _awakeTimer = 2;
 
         public BossController(BossView bossView, PlayerController playerController)
         {
@@ -128,8 +128,8 @@ namespace Gameplay
             // StartRollCycle switches the state to Chase, so this countdown completes only once.
             if (_bossState == BossState.EnterLevel)
             {
-                awakeTIMER -= Time.deltaTime;
-                if (awakeTIMER < 0)
+                _awakeTimer -= Time.deltaTime;
+                if (_awakeTimer < 0)
                     StartRollCycle();
             }
                 

@@ -125,11 +125,11 @@ namespace Gameplay
             
             _restartInputAction = _view.PlayerInput.actions["Restart"];
             _restartInputAction.Enable();
-            // Restart is always listened to, but Resart ignores it until the player is dead.
-            _restartInputAction.performed += Resart;
+            // The action is always listened to, but Restart ignores it until the player is dead.
+            _restartInputAction.performed += Restart;
         }
 
-        private void Resart(InputAction.CallbackContext obj)
+        private void Restart(InputAction.CallbackContext obj)
         {
             if (!_isPlayerDead) return;
             _levelController.Replay();
@@ -229,7 +229,7 @@ namespace Gameplay
             _aimInputAction.performed -= Aim;
             _aimInputAction.canceled -= AimCanceled;
             
-            _restartInputAction.performed -= Resart;
+            _restartInputAction.performed -= Restart;
             
             UnityEngine.Object.Destroy(_view.gameObject);
         }
