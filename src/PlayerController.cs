@@ -164,8 +164,8 @@ namespace Gameplay
             _view.transform.localScale -= _playerSizeOffset;
             _bullets--;
             _view.ShootSound.Play();
-            var tr = _view.Aim.transform;
-            UnityEngine.Object.Instantiate(_view.BubbleView, _view.Aim.position, Quaternion.LookRotation(tr.forward, tr.up));
+            UnityEngine.Object.Instantiate(_view.BubbleView, _view.Aim.position,
+                Quaternion.LookRotation(_view.Aim.forward, _view.Aim.up));
         }
 
         public void FixedUpdate()
