@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine), which can't run here: the members the game calls, and
 // Engine, doing the host's part (messages, steps, coroutines, Instantiate, Destroy, contacts).
-// Nothing is drawn, heard or simulated beyond what the game's jobs need. Not the real engine.
+// Nothing is drawn, heard or simulated beyond what the game needs. Not the real engine.
 using System;
 using System.Collections;
 using System.Collections.Generic;

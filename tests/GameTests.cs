@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Each job as a player runs it through Play's scene, then the rules those jobs rest on.
+    /// Each feature as a player runs it through Play's scene, then the rules those features rest on.
     /// </summary>
     public class GameTests
     {
