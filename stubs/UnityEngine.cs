@@ -689,13 +689,12 @@ namespace UnityEngine
             Advance(routine);
         }
 
+        /// <summary>
+        /// Drops the owner, so Advance ends these coroutines as it does a destroyed owner's.
+        /// </summary>
         internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (var routine in _routines.Where(r => r.Owner == owner).ToArray())
-            {
-                routine.Owner = null;
-                _routines.Remove(routine);
-            }
+            foreach (var routine in _routines.Where(r => r.Owner == owner)) routine.Owner = null;
         }
 
         /// <summary>
